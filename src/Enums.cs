@@ -146,6 +146,19 @@ public enum PowerUpType
     LIGHTNING_BOLT,
 }
 
+/// <summary>
+/// Level scene numbers as Application.LoadLevel takes them; Main_Menu is the menu backdrop scene.
+/// </summary>
+public enum Scenes
+{
+    Scene1 = 1,
+    Scene2,
+    Scene3,
+    Scene4,
+    Scene5,
+    Main_Menu,
+}
+
 [Serializable]
 public enum ScoreColor
 {

@@ -344,9 +344,9 @@ public class HandleTouchScript : MonoBehaviour
             }
         }
 
-        // Random.Range with int arguments excludes the upper bound, so this picks DILLO_1 or one
-        // of the two sound effects after it.
-        mSoundScript.PlaySFX(SoundFX.DILLO_1 + UnityEngine.Random.Range(0, 3));
+        // Random.Range with int arguments excludes the upper bound, so this picks EMERGE_01 or one
+        // of the two emerge sounds after it.
+        mSoundScript.PlaySFX(SoundFX.EMERGE_01 + UnityEngine.Random.Range(0, 3));
     }
 
     public void RollFinished()
@@ -534,7 +534,7 @@ public class HandleTouchScript : MonoBehaviour
                 PopulateBoard();
 
                 mSoundScript.StopMusic();
-                mSoundScript.PlayMusic(Music.LEVEL_1 + (mUIMgr.GetSelectedScene() - 1), true);
+                mSoundScript.PlayMusic(Music.Level_1 + (mUIMgr.GetSelectedScene() - 1), true);
             }
             break;
         case GameState.WAIT_EMERGE:
@@ -1185,7 +1185,7 @@ public class HandleTouchScript : MonoBehaviour
         {
             mMainCamera.animation.Rewind();
             mSoundScript.StopMusic();
-            mSoundScript.PlayMusic(Music.LEVEL_1 + (mUIMgr.GetSelectedScene() - 1), true);
+            mSoundScript.PlayMusic(Music.Level_1 + (mUIMgr.GetSelectedScene() - 1), true);
         }
         else
         {
@@ -1245,7 +1245,7 @@ public class HandleTouchScript : MonoBehaviour
             mSoundScript.Resume();
             // Resuming always restarts the level music, even if the game was paused in another
             // state.
-            mSoundScript.PlayMusic(Music.LEVEL_1 + (mUIMgr.GetSelectedScene() - 1), true);
+            mSoundScript.PlayMusic(Music.Level_1 + (mUIMgr.GetSelectedScene() - 1), true);
 
             resetButton.hidden = false;
             pauseButton.hidden = false;

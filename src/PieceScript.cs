@@ -303,12 +303,12 @@ public class PieceScript : MonoBehaviour
         {
             mSoundScript.PlaySFX(SoundFX.DILLO_GRUNT);
         }
-        else if (os.mObjectType >= ObjectType.COLOR_PAD_1 && os.mObjectType <= ObjectType.COLOR_PAD_4)
+        else if (os.mObjectType >= ObjectType.COLOR_CHANGE_B && os.mObjectType <= ObjectType.COLOR_CHANGE_Y)
         {
             mSoundScript.PlaySFX(SoundFX.EMERGE_01);
-            // COLOR_PAD_1..COLOR_PAD_4 map to materials 0..3. For example, COLOR_PAD_3 gives 2.
-            // mColor is later compared with scoring tile colours.
-            SetMaterial((int)os.mObjectType - (int)ObjectType.COLOR_PAD_1);
+            // COLOR_CHANGE_B..COLOR_CHANGE_Y map to materials 0..3. For example, COLOR_CHANGE_R
+            // gives 2. mColor is later compared with scoring tile colours.
+            SetMaterial((int)os.mObjectType - (int)ObjectType.COLOR_CHANGE_B);
             mBall.SendMessage("SetMaterial", mColor);
         }
         else if (os.mObjectType >= ObjectType.ARROW_N && os.mObjectType <= ObjectType.ARROW_W)
@@ -350,7 +350,7 @@ public class PieceScript : MonoBehaviour
             mBall.SendMessage("SetPosition", mStartPos);
             mBall.SendMessage("SetDestination", mDestPos);
         }
-		else if (os.mObjectType >= ObjectType.TELEPORTER_1 && os.mOccupied == YesNo.NO)
+		else if (os.mObjectType >= ObjectType.TELEPORTER_1A && os.mOccupied == YesNo.NO)
 		{
             mSoundScript.PlaySFX(SoundFX.TELEPORT);
 			GameObject goToPad = mHts.FindTeleporter(os.mObjectType);
@@ -592,6 +592,10 @@ public class PieceScript : MonoBehaviour
                         animation.Play("Jump");
                         return;
                     }
+                    else
+                    {
+                        mHts.HitWrongTile(hit.collider.gameObject);
+                    }
                 }
             }
 
@@ -604,7 +608,7 @@ public class PieceScript : MonoBehaviour
                 if (Physics.Raycast(origin, -Vector3.up, out hit, Mathf.Infinity, triggerMask))
                 {
                     ObjectScript os = hit.collider.gameObject.GetComponent<ObjectScript>();
-                    if (os && os.mObjectType >= ObjectType.TELEPORTER_1)
+                    if (os && os.mObjectType >= ObjectType.TELEPORTER_1A)
                     {
                         // Both the pad and its partner are marked occupied. mPad is recorded so
                         // OnDestroy can release them.

@@ -277,6 +277,7 @@ public class UIManager : MonoBehaviour
                 bgSprites[i].addChild(title_brows);
                 title_brows.positionFromTopLeft(0.32f, 0.435f);
                 title_brows.centerize();
+                StartCoroutine (pulseBrows(title_brows));
                 
                 UISprite title_spark = FrontEndButtons.addSprite("title_spark-1.png", 0, 0, 5, true);
                 title_spark.addSpriteAnimation("anim", 0.150f, "title_spark-1.png", "title_spark-2.png", "title_spark-3.png", "title_spark-4.png", "title_spark-5.png", "title_spark-6.png", "title_spark-7.png", "title_spark-8.png", "title_spark-9.png");
@@ -648,8 +649,7 @@ public class UIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// This coroutine is defined but nothing shown starts it. It nudges the sprite 10 units and
-    /// back after a random 1–4 second wait.
+    /// It nudges the sprite 10 units and back after a random 1–4 second wait.
     /// </summary>
     IEnumerator pulseBrows(UISprite sprite)
     {
