@@ -592,10 +592,7 @@ public class PieceScript : MonoBehaviour
                         animation.Play("Jump");
                         return;
                     }
-                    else
-                    {
-                        mHts.HitWrongTile(hit.collider.gameObject);
-                    }
+                    mHts.HitWrongTile(hit.collider.gameObject);
                 }
             }
 

@@ -28,7 +28,8 @@ public class SaveData
     public LevelInfo[,] mPlayerLevelInfo = new LevelInfo[UIManager.NUM_SCENES, UIManager.NUM_LEVELS];
     public float mMusicVolume = 0.5f;
     public float mSFXVolume = 0.75f;
-    // Bit sets: a story by its scene number (StoryScript), a tutorial by TutorialScript.Tutorials.
+    // Bit sets: a story by its movie's scene number, a tutorial by its TutorialScript.Tutorials
+    // value.
     public int mStoriesWatched;
     public int mTutorialsCompleted;
 

@@ -6,7 +6,7 @@ using UnityEngine;
 
 public class UI
 {
-    private static readonly List<UIObject> sElements = new List<UIObject>();
+    private static readonly List<UIObject> mElements = new List<UIObject>();
 
     public static bool isHD { get { return false; } }
 
@@ -19,8 +19,8 @@ public class UI
         {
             sprite.mImage = filename;
         }
-        sElements.RemoveAll(e => !e.Alive);
-        sElements.Add(element);
+        mElements.RemoveAll(e => !e.Alive);
+        mElements.Add(element);
         return element;
     }
 
@@ -30,7 +30,7 @@ public class UI
     /// </summary>
     public static bool touch(string imageOrText, int nth = 0)
     {
-        UIButton button = sElements.OfType<UIButton>()
+        UIButton button = mElements.OfType<UIButton>()
             .Where(b => b.Showing && (b.mContainer == null || b.mContainer.InFocus))
             .Where(b => b.mImage == imageOrText || b.mTexts.Any(t => t.Alive && t.text == imageOrText))
             .ElementAtOrDefault(nth);
@@ -47,7 +47,7 @@ public class UI
     /// </summary>
     public static bool slide(string image, float value, int nth = 0)
     {
-        UISlider slider = sElements.OfType<UISlider>()
+        UISlider slider = mElements.OfType<UISlider>()
             .Where(s => s.Showing && (s.mContainer == null || s.mContainer.InFocus) && s.mImage == image)
             .ElementAtOrDefault(nth);
         if (slider == null)
@@ -63,6 +63,6 @@ public class UI
     /// </summary>
     public static List<string> showing()
     {
-        return sElements.Where(e => e.Showing).Select(e => e is UITextInstance ? ((UITextInstance)e).text : ((UISprite)e).mImage).ToList();
+        return mElements.Where(e => e.Showing).Select(e => e is UITextInstance ? ((UITextInstance)e).text : ((UISprite)e).mImage).ToList();
     }
 }

@@ -13,7 +13,9 @@ public class UIToolkit : MonoBehaviour
 
     public UISprite addSprite(string filename, int xPos, int yPos, int depth = 1, bool gameObjectOriginInCenter = false)
     {
-        return UI.Add(new UISprite(), this, filename, xPos, yPos, depth);
+        UISprite sprite = UI.Add(new UISprite(), this, filename, xPos, yPos, depth);
+        sprite.gameObjectOriginInCenter = gameObjectOriginInCenter;
+        return sprite;
     }
 
     private void Update()

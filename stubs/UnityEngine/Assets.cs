@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     internal static class Assets
     {
-        private static readonly string[] sObjectNames =
+        private static readonly string[] mObjectNames =
         {
             "Cactus", "Rock", "SinkHole", "PottedPlant", "ShoppingCart", "PlayTube", "PitBull", "TrashCan",
             "ArrowN", "ArrowE", "ArrowS", "ArrowW", "RichCat", "Statue", "ColorChangeB", "ColorChangeG",
@@ -17,7 +17,7 @@ namespace UnityEngine
             "Teleporter3", "Teleporter4", "Lightning", "PlayTubeBroken",
         };
 
-        private static readonly string[] sTriggerNames = { "PlayTube", "SinkHole", "Arrow", "ColorChange", "Teleporter" };
+        private static readonly string[] mTriggerNames = { "PlayTube", "SinkHole", "Arrow", "ColorChange", "Teleporter" };
 
         public static Object Load(string path)
         {
@@ -31,7 +31,7 @@ namespace UnityEngine
             case "dillo": build = BuildDillo; break;
             case "RollingDillo": build = BuildRollingDillo; break;
             }
-            if (path.StartsWith("Objects/") && sObjectNames.Contains(name))
+            if (path.StartsWith("Objects/") && mObjectNames.Contains(name))
             {
                 build = () => BuildObject(name);
             }
@@ -147,7 +147,7 @@ namespace UnityEngine
             o.AddComponent<ObjectScript>().mScoreTileMaterials = Materials(5);
             Child(o, "Model").AddComponent<Renderer>();
             o.AddComponent<Animation>();
-            bool trigger = sTriggerNames.Any(t => name.StartsWith(t)) && name != "PlayTubeBroken";
+            bool trigger = mTriggerNames.Any(t => name.StartsWith(t)) && name != "PlayTubeBroken";
             Box(o, trigger ? "Triggers" : "Objects", trigger ? 0.5f : 1f, trigger);
             if (name == "Ant")
             {

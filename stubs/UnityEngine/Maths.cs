@@ -190,11 +190,11 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static readonly System.Random sRandom = new System.Random();
+        private static readonly System.Random mRandom = new System.Random();
 
         /// <summary>
         /// The upper bound is excluded.
         /// </summary>
-        public static int Range(int min, int max) { return sRandom.Next(min, max); }
+        public static int Range(int min, int max) { return mRandom.Next(min, max); }
     }
 }

@@ -47,7 +47,7 @@ namespace UnityEngine
         {
             if (Alive(obj))
             {
-                Player.sDestroyQueue.Add(obj);
+                Player.mDestroyQueue.Add(obj);
             }
         }
 
@@ -75,7 +75,7 @@ namespace UnityEngine
         public GameObject(string name)
         {
             this.name = name;
-            Player.sObjects.Add(this);
+            Player.mObjects.Add(this);
             transform = AddComponent<Transform>();
         }
 

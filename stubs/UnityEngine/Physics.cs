@@ -40,17 +40,17 @@ namespace UnityEngine
 
     public static class LayerMask
     {
-        private static readonly string[] sNames = { "Default", "Objects", "Triggers", "Dillo", "StartingTiles", "ScoringTile" };
+        private static readonly string[] mNames = { "Default", "Objects", "Triggers", "Dillo", "StartingTiles", "ScoringTile" };
 
         public static int NameToLayer(string layerName)
         {
-            return Array.IndexOf(sNames, layerName);
+            return Array.IndexOf(mNames, layerName);
         }
     }
 
     public static class Physics
     {
-        internal static readonly HashSet<(Collider, Collider)> sOverlaps = new HashSet<(Collider, Collider)>();
+        internal static readonly HashSet<(Collider, Collider)> mOverlaps = new HashSet<(Collider, Collider)>();
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask)
         {
@@ -118,18 +118,18 @@ namespace UnityEngine
                 from solid in boxes where !solid.isTrigger
                 from trigger in boxes where trigger.isTrigger && trigger.gameObject != solid.gameObject && Overlap(solid, trigger)
                 select (solid, trigger));
-            foreach ((Collider solid, Collider trigger) in now.Except(sOverlaps).ToArray())
+            foreach ((Collider solid, Collider trigger) in now.Except(mOverlaps).ToArray())
             {
                 solid.gameObject.SendMessage("OnTriggerEnter", trigger);
                 trigger.gameObject.SendMessage("OnTriggerEnter", solid);
             }
-            foreach ((Collider solid, Collider trigger) in sOverlaps.Except(now).Where(p => boxes.Contains(p.Item1) && boxes.Contains(p.Item2)).ToArray())
+            foreach ((Collider solid, Collider trigger) in mOverlaps.Except(now).Where(p => boxes.Contains(p.Item1) && boxes.Contains(p.Item2)).ToArray())
             {
                 solid.gameObject.SendMessage("OnTriggerExit", trigger);
                 trigger.gameObject.SendMessage("OnTriggerExit", solid);
             }
-            sOverlaps.Clear();
-            sOverlaps.UnionWith(now);
+            mOverlaps.Clear();
+            mOverlaps.UnionWith(now);
         }
     }
 

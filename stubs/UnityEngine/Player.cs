@@ -12,10 +12,10 @@ namespace UnityEngine
 {
     public static class Player
     {
-        internal static readonly List<GameObject> sObjects = new List<GameObject>();
-        internal static readonly List<Object> sDestroyQueue = new List<Object>();
-        private static readonly List<Routine> sRoutines = new List<Routine>();
-        internal static int sPendingLevel = -1;
+        internal static readonly List<GameObject> mObjects = new List<GameObject>();
+        internal static readonly List<Object> mDestroyQueue = new List<Object>();
+        private static readonly List<Routine> mRoutines = new List<Routine>();
+        internal static int mPendingLevel = -1;
 
         private class Routine
         {
@@ -53,16 +53,16 @@ namespace UnityEngine
         /// </summary>
         public static void Reset()
         {
-            foreach (GameObject o in sObjects)
+            foreach (GameObject o in mObjects)
             {
                 o.mDestroyed = true;
                 o.mComponents.ForEach(c => c.mDestroyed = true);
             }
-            sObjects.Clear();
-            sDestroyQueue.Clear();
-            sRoutines.Clear();
-            Physics.sOverlaps.Clear();
-            sPendingLevel = -1;
+            mObjects.Clear();
+            mDestroyQueue.Clear();
+            mRoutines.Clear();
+            Physics.mOverlaps.Clear();
+            mPendingLevel = -1;
             Time.timeScale = 1f;
             Application.quitRequested = false;
             Input.Clear();
@@ -88,11 +88,11 @@ namespace UnityEngine
             }
 
             CallAll("Update");
-            foreach (Routine routine in sRoutines.ToArray())
+            foreach (Routine routine in mRoutines.ToArray())
             {
                 if (!routine.mOwner || !routine.mOwner.gameObject.activeInHierarchy || !Advance(routine))
                 {
-                    sRoutines.Remove(routine);
+                    mRoutines.Remove(routine);
                 }
             }
             CallAll("LateUpdate");
@@ -103,18 +103,18 @@ namespace UnityEngine
             }
             Physics.CheckTriggers();
 
-            while (sDestroyQueue.Count > 0)
+            while (mDestroyQueue.Count > 0)
             {
-                Object target = sDestroyQueue[0];
-                sDestroyQueue.RemoveAt(0);
+                Object target = mDestroyQueue[0];
+                mDestroyQueue.RemoveAt(0);
                 DestroyNow(target);
             }
 
-            if (sPendingLevel >= 0)
+            if (mPendingLevel >= 0)
             {
-                int level = sPendingLevel;
-                sPendingLevel = -1;
-                foreach (GameObject o in sObjects.Where(o => !o.mKeep && o.transform.parent == null).ToArray())
+                int level = mPendingLevel;
+                mPendingLevel = -1;
+                foreach (GameObject o in mObjects.Where(o => !o.mKeep && o.transform.parent == null).ToArray())
                 {
                     DestroyNow(o);
                 }
@@ -125,7 +125,7 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> Live()
         {
-            return sObjects.Where(o => o.activeInHierarchy).ToArray();
+            return mObjects.Where(o => o.activeInHierarchy).ToArray();
         }
 
         private static IEnumerable<MonoBehaviour> Scripts()
@@ -166,7 +166,7 @@ namespace UnityEngine
                 DestroyNow(child.gameObject);
             }
             gameObject.mDestroyed = true;
-            sObjects.Remove(gameObject);
+            mObjects.Remove(gameObject);
             foreach (Component component in gameObject.mComponents)
             {
                 component.mDestroyed = true;
@@ -193,7 +193,7 @@ namespace UnityEngine
             started.mStack.Push(routine);
             if (Advance(started))
             {
-                sRoutines.Add(started);
+                mRoutines.Add(started);
             }
         }
 
@@ -245,23 +245,23 @@ namespace UnityEngine
 
     public static class Input
     {
-        private static Vector3? sPendingTap;
-        private static Vector3? sTap;
-        private static readonly HashSet<string> sPendingKeys = new HashSet<string>();
-        private static readonly HashSet<string> sKeys = new HashSet<string>();
+        private static Vector3? mPendingTap;
+        private static Vector3? mTap;
+        private static readonly HashSet<string> mPendingKeys = new HashSet<string>();
+        private static readonly HashSet<string> mKeys = new HashSet<string>();
 
         public static Vector3 mousePosition { get; private set; }
 
-        public static bool GetMouseButtonUp(int button) { return button == 0 && sTap.HasValue; }
-        public static bool GetKey(string name) { return sKeys.Contains(name); }
-        public static bool GetKeyDown(string name) { return sKeys.Contains(name); }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && mTap.HasValue; }
+        public static bool GetKey(string name) { return mKeys.Contains(name); }
+        public static bool GetKeyDown(string name) { return mKeys.Contains(name); }
 
         /// <summary>
         /// Host call: mouse button 0 is released at this screen point during the next frame.
         /// </summary>
         public static void Tap(Vector3 screenPoint)
         {
-            sPendingTap = screenPoint;
+            mPendingTap = screenPoint;
         }
 
         /// <summary>
@@ -269,26 +269,26 @@ namespace UnityEngine
         /// </summary>
         public static void Press(string key)
         {
-            sPendingKeys.Add(key);
+            mPendingKeys.Add(key);
         }
 
         internal static void NextFrame()
         {
-            sTap = sPendingTap;
-            sPendingTap = null;
-            if (sTap.HasValue)
+            mTap = mPendingTap;
+            mPendingTap = null;
+            if (mTap.HasValue)
             {
-                mousePosition = sTap.Value;
+                mousePosition = mTap.Value;
             }
-            sKeys.Clear();
-            sKeys.UnionWith(sPendingKeys);
-            sPendingKeys.Clear();
+            mKeys.Clear();
+            mKeys.UnionWith(mPendingKeys);
+            mPendingKeys.Clear();
         }
 
         internal static void Clear()
         {
-            sPendingTap = null;
-            sPendingKeys.Clear();
+            mPendingTap = null;
+            mPendingKeys.Clear();
             NextFrame();
         }
     }
@@ -325,7 +325,7 @@ namespace UnityEngine
         /// </summary>
         public static void LoadLevel(int index)
         {
-            Player.sPendingLevel = index;
+            Player.mPendingLevel = index;
         }
     }
 

@@ -253,11 +253,25 @@ public class LevelTests
     }
 
     [Fact]
+    public void NextLevelAfterTheTenthGoesOnToTheNextScenesStory()
+    {
+        HandleTouchScript.DilloData[] dillos = Dillos(1);
+        Play(Level(LeftRight.LEFT, dillos, new[] { Tile(ScoreColor.SCORE_RED, GridSpots.A6) }), 1, 9);
+        Launch(dillos[0], LeftArrow(0), 10f);
+        Touch("button_nextlevel_up.png");
+        Assert.True(Heard("Loaded scene 8"));
+        Assert.Equal(2, UIManager.Instance.GetSelectedScene());
+        Assert.Equal(0, UIManager.Instance.GetSelectedLevel());
+        Assert.True(SaveAndLoad.Load().GetIsSceneUnlocked(1));
+    }
+
+    [Fact]
     public void ScreenshotKeysWritePngsOfTheirSizes()
     {
         Open(Level(LeftRight.LEFT, Dillos(1)));
         string folder = Path.Combine(Application.persistentDataPath, "shots");
         Directory.CreateDirectory(folder);
+        string working = Directory.GetCurrentDirectory();
         Directory.SetCurrentDirectory(folder);
         string shots = Path.GetDirectoryName(ScreenShot.ScreenShotName(1, 1));
         Directory.CreateDirectory(shots);
@@ -271,5 +285,6 @@ public class LevelTests
             Assert.Equal(height, png[20] << 24 | png[21] << 16 | png[22] << 8 | png[23]);
         }
         Assert.True(Heard("Took screenshot to: "));
+        Directory.SetCurrentDirectory(working);
     }
 }

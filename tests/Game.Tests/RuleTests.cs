@@ -66,16 +66,24 @@ public class SaveRuleTests
 public class BoardRuleTests
 {
     [Fact]
-    public void ATubeFacingThePieceStopsItAndBreaks()
+    public void ATubeFacingThePieceStopsItAndBreaksWhereAnotherTurnsIt()
     {
-        HandleTouchScript.DilloData[] dillos = Dillos(2);
-        Play(Level(LeftRight.LEFT, dillos, null, new[] { Thing(ObjectType.PLAY_TUBE, GridSpots.A3, Orient.ONE_EIGHTY) }));
+        HandleTouchScript.DilloData[] dillos = Dillos(4);
+        Play(Level(LeftRight.LEFT, dillos, null, new[]
+        {
+            Thing(ObjectType.PLAY_TUBE, GridSpots.A3, Orient.ONE_EIGHTY), Thing(ObjectType.PLAY_TUBE, GridSpots.C3, Orient.NINETY),
+        }));
         Launch(dillos[0], LeftArrow(0), 4f);
         Assert.Equal(Cell(GridSpots.A3), dillos[0].MDillo.transform.position);
         Assert.True(dillos[0].MDillo.GetComponent<PieceScript>().NoShock);
-        Assert.True(GameObject.Find("PlayTube(Clone)") == null);
+        Assert.Equal(Cell(GridSpots.C3), GameObject.Find("PlayTube(Clone)").transform.position);
         Assert.Equal(Cell(GridSpots.A3), GameObject.Find("PlayTubeBroken(Clone)").transform.position);
         Assert.True(Heard("PlayOneShot BROKEN_TUBE"));
+
+        Launch(dillos[1], RightArrow(5), 4f);
+        Launch(dillos[2], LeftArrow(2), 5f);
+        Assert.Equal(Cell(GridSpots.F3), dillos[2].MDillo.transform.position);
+        Assert.False(dillos[2].MDillo.GetComponent<PieceScript>().NoShock);
     }
 
     [Fact]
@@ -139,17 +147,35 @@ public class BoardRuleTests
         Assert.Equal(3, (int)SaveAndLoad.Load().mPlayerLevelInfo[0, 0].mAntsCollected);
     }
 
+    private static void AddTutorial(TutorialScript.Tutorials which, float showTime)
+    {
+        TutorialScript tutorial = new GameObject("Tutorials").AddComponent<TutorialScript>();
+        tutorial.TutorialLevel = which;
+        tutorial.TutorialImageName = "tutorial_hand.png";
+        tutorial.ShowTime = showTime;
+        tutorial.StartRequirement = TutorialScript.TutorialStep.TutorialStep_Start;
+        tutorial.EndRequirement = TutorialScript.TutorialStep.TutorialStep_PickTube;
+    }
+
     [Fact]
     public void ATutorialOfAnotherLevelNeverShows()
     {
         Open(Level(LeftRight.LEFT, Dillos(1)));
-        TutorialScript tutorial = new GameObject("Tutorials").AddComponent<TutorialScript>();
-        tutorial.TutorialLevel = TutorialScript.Tutorials.Tutorial_2_1;
-        tutorial.TutorialImageName = "tutorial_hand.png";
-        tutorial.ShowTime = 10f;
-        tutorial.StartRequirement = TutorialScript.TutorialStep.TutorialStep_Start;
+        AddTutorial(TutorialScript.Tutorials.Tutorial_2_1, 10f);
         Player.Run(6f);
         Assert.False(Shows("tutorial_hand.png"));
         Assert.Equal(0, SaveAndLoad.Load().mTutorialsCompleted);
+    }
+
+    [Fact]
+    public void ATutorialHintHidesWhenItsTimeRunsOut()
+    {
+        Open(Level(LeftRight.LEFT, Dillos(1)), 1, 2);
+        AddTutorial(TutorialScript.Tutorials.Tutorial_1_3, 2f);
+        Player.Run(4.5f);
+        Assert.True(Shows("tutorial_hand.png"));
+        Player.Run(2f);
+        Assert.False(Shows("tutorial_hand.png"));
+        Assert.Equal(1 << 2, SaveAndLoad.Load().mTutorialsCompleted);
     }
 }
