@@ -49,8 +49,8 @@ namespace UnityEngine
         {
             if (level == 0)
             {
-                BuildSoundFX().name = "SoundFX";
-                BuildUI().name = "UI";
+                BuildSoundFX();
+                BuildUI();
             }
             else if (level >= 1 && level <= 5)
             {

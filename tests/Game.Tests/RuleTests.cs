@@ -117,6 +117,31 @@ public class BoardRuleTests
     }
 
     [Fact]
+    public void LightningZapsAPieceOnTheBoardAndAWaitingPieceOrAnotherPowerUpCancelsIt()
+    {
+        HandleTouchScript.DilloData[] dillos = Dillos(3);
+        HandleTouchScript.PowerUpData[] bolts = { Bolt(PowerUpSpots.PU1), Bolt(PowerUpSpots.PU2) };
+        HandleTouchScript game = Play(Level(LeftRight.LEFT, dillos, new[] { Tile(ScoreColor.SCORE_BLUE, GridSpots.F1) }, null, bolts));
+        Launch(dillos[0], LeftArrow(0), 5f);
+        Tap(game.mPowerUpPos[0]);
+        Tap(Cell(dillos[1].mPosition));
+        Tap(Cell(GridSpots.A6));
+        Tap(game.mPowerUpPos[0]);
+        Tap(game.mPowerUpPos[1]);
+        Tap(Cell(GridSpots.A6));
+        Player.Run(1.5f);
+        Assert.True(dillos[0].MDillo != null);
+        Assert.True(bolts[0].MObj != null && bolts[1].MObj != null);
+
+        Tap(game.mPowerUpPos[1]);
+        Tap(Cell(GridSpots.A6));
+        Player.Run(1.5f);
+        Assert.True(Heard("PlayOneShot DILLO_ZAPPED"));
+        Assert.True(dillos[0].MDillo == null);
+        Assert.True(bolts[1].MObj == null);
+    }
+
+    [Fact]
     public void AWrongTileLeavesTheLevelOnWhileAPowerUpIsUnused()
     {
         HandleTouchScript.DilloData[] dillos = Dillos(2);
