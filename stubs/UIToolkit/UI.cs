@@ -31,8 +31,7 @@ public class UI
     public static bool touch(string imageOrText, int nth = 0)
     {
         UIButton button = mElements.OfType<UIButton>()
-            .Where(b => b.Showing && (b.mContainer == null || b.mContainer.InFocus))
-            .Where(b => b.mImage == imageOrText || b.mTexts.Any(t => t.Alive && t.text == imageOrText))
+            .Where(b => b.Touchable && (b.mImage == imageOrText || b.mTexts.Any(t => t.Alive && t.text == imageOrText)))
             .ElementAtOrDefault(nth);
         if (button == null)
         {
@@ -48,7 +47,7 @@ public class UI
     public static bool slide(string image, float value, int nth = 0)
     {
         UISlider slider = mElements.OfType<UISlider>()
-            .Where(s => s.Showing && (s.mContainer == null || s.mContainer.InFocus) && s.mImage == image)
+            .Where(s => s.Touchable && s.mImage == image)
             .ElementAtOrDefault(nth);
         if (slider == null)
         {

@@ -34,6 +34,11 @@ public class UIObject
         }
     }
 
+    /// <summary>
+    /// Showing, and under no container that is out of focus.
+    /// </summary>
+    internal bool Touchable { get { return Showing && (mContainer == null || mContainer.InFocus); } }
+
     internal bool Alive { get { return !mDestroyed && (mToolkit is null || mToolkit); } }
 
     public Vector3 localPosition
