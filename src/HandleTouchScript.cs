@@ -523,6 +523,7 @@ public class HandleTouchScript : MonoBehaviour
             if (!mMainCamera.animation.isPlaying)
             {
                 PlaceDillos();
+                mEmergeFinished = false;
                 mState = GameState.WAIT_EMERGE;
             }
 
@@ -636,6 +637,7 @@ public class HandleTouchScript : MonoBehaviour
                                 // power-up stays unused.
                                 if (!pc.mOnBoard || pc.NoShock)
                                 {
+                                    ResetPowerup();
                                     mPowerUp = null;
                                 }
                                 else
@@ -667,6 +669,7 @@ public class HandleTouchScript : MonoBehaviour
                         else
                         {
                             // Selected an area where you can't place a power up
+                            ResetPowerup();
                             mPowerUp = null;
                         }
                     }
@@ -989,6 +992,7 @@ public class HandleTouchScript : MonoBehaviour
     {
         mLevelFailedText.hidden = true;
         mBoardSet = false;
+        Destroy(mLightning);
 
         foreach (ScoreTileData tile in mLevelData[mLevelNum].mScoreTiles)
         {

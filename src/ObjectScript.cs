@@ -81,11 +81,14 @@ public class ObjectScript : MonoBehaviour {
             break;
         case STATE.BUMPED:
             // Reaching BUMPED always means PlayBumped found an Animation, so there is no null
-            // check here, unlike in NONE; when "bumped" ends, a dog idle clip is chosen for every
-            // object type.
+            // check here, unlike in NONE; when "bumped" ends, only the dog types have a dog idle
+            // clip to go back to.
             if (!animation.isPlaying)
             {
-                PlayDogIdle();
+                if (mObjectType == ObjectType.PIT_BULL || mObjectType == ObjectType.ALIEN || mObjectType == ObjectType.RICH_CAT)
+                {
+                    PlayDogIdle();
+                }
                 mState = STATE.NONE;
             }
             break;

@@ -476,12 +476,19 @@ public class PieceScript : MonoBehaviour
 						if (os.mObjectType == ObjectType.ANT)
 						{
 							mSoundScript.PlaySFX(SoundFX.GET_ANT);
-							// The count is the next free slot, so at most three ghosts can be
-							// alive at once. Each slot lives 2.9 s, counted down at the top of
-							// Update.
-							mAntGhosts[mNumAntGhosts] = Instantiate(Resources.Load("Particles/Ant_ghost"), rayHit.collider.gameObject.transform.position, Quaternion.Euler(0f, 0f, 0f)) as GameObject;
-							mGhostTimes[mNumAntGhosts] = 2.9f;
-							mNumAntGhosts++;
+							// A ghost takes the first slot whose time has run out, so at most three
+							// are alive at once and a fourth ant within 2.9 s leaves none. Each
+							// slot lives 2.9 s, counted down at the top of Update.
+							for (int i = 0; i < 3; i++)
+							{
+								if (mGhostTimes[i] <= 0f)
+								{
+									mAntGhosts[i] = Instantiate(Resources.Load("Particles/Ant_ghost"), rayHit.collider.gameObject.transform.position, Quaternion.Euler(0f, 0f, 0f)) as GameObject;
+									mGhostTimes[i] = 2.9f;
+									mNumAntGhosts++;
+									break;
+								}
+							}
 							
 							Destroy(rayHit.collider.gameObject);
 							mHts.CollectedAnt();

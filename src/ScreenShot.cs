@@ -67,6 +67,7 @@ public class ScreenShot : MonoBehaviour
 			Destroy(rt);
 
 			byte[] bytes = screenShot.EncodeToPNG(); 
+			Destroy(screenShot);
 			
 			string filename = ScreenShotName(resWidth, resHeight); 
 			

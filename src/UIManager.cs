@@ -742,6 +742,7 @@ public class UIManager : MonoBehaviour
                     if (mSceneLocked[i] != null)
                     {
                         mSceneLocked[i].destroy();
+                        mSceneLocked[i] = null;
                     }
                 }
                 break;
@@ -750,10 +751,12 @@ public class UIManager : MonoBehaviour
                 if(mIntroMovieButton != null)
                 {
                     mIntroMovieButton.destroy();
+                    mIntroMovieButton = null;
                 }
                 if (mOutroMovieButton != null)
                 {
                     mOutroMovieButton.destroy();
+                    mOutroMovieButton = null;
                 }
                 for(int i = 0; i < NUM_LEVELS; ++i)
                 {
@@ -761,12 +764,14 @@ public class UIManager : MonoBehaviour
                     if (mLevelPerfectStars[i] != null)
                     {
                         mLevelPerfectStars[i].destroy();
+                        mLevelPerfectStars[i] = null;
                     }
                     for(int j = 0; j < 3; ++j)
                     {
                         if(mLevelAnt[i,j] != null)
                         {
                             mLevelAnt[i, j].destroy();
+                            mLevelAnt[i, j] = null;
                         }
                     }
                 }
@@ -803,7 +808,7 @@ public class UIManager : MonoBehaviour
                     mSceneScrollable.inFocus = true;
                 }
                 // Scene 0 (theme 1) is always open, so lock icons start at index 1. Unlocked
-                // scenes leave their slot untouched, and HideBG destroys only the non-null
+                // scenes leave their slot empty, and HideBG destroys and clears only the non-null
                 // entries.
                 for (int i = 1; i < NUM_SCENES; ++i )
                 {
@@ -1032,7 +1037,7 @@ public class UIManager : MonoBehaviour
                     {
                         mStars[0].hidden = true;
                         mGoldStars[0].hidden = false;
-                        mGoldStars[0].scaleFromTo(0.5f, new Vector3(0f, 0f, 0f), new Vector3(1f, 1f, 1f), Easing.Linear.easeInOut);
+                        mGoldStars[0].scaleFromTo(0.5f, new Vector3(0f, 0f, 0f), mUIScale, Easing.Linear.easeInOut);
                     }
                 }
                 break;
@@ -1044,7 +1049,7 @@ public class UIManager : MonoBehaviour
                     {
                         mStars[1].hidden = true;
                         mGoldStars[1].hidden = false;
-                        mGoldStars[1].scaleFromTo(0.5f, new Vector3(0f, 0f, 0f), new Vector3(1f, 1f, 1f), Easing.Linear.easeInOut);
+                        mGoldStars[1].scaleFromTo(0.5f, new Vector3(0f, 0f, 0f), mUIScale, Easing.Linear.easeInOut);
                     }
                 }
                 else
@@ -1063,7 +1068,7 @@ public class UIManager : MonoBehaviour
                     {
                         mStars[2].hidden = true;
                         mGoldStars[2].hidden = false;
-                        mGoldStars[2].scaleFromTo(0.5f, new Vector3(0f, 0f, 0f), new Vector3(1f, 1f, 1f), Easing.Linear.easeInOut);
+                        mGoldStars[2].scaleFromTo(0.5f, new Vector3(0f, 0f, 0f), mUIScale, Easing.Linear.easeInOut);
                     }
                 }
                 else
@@ -1132,7 +1137,7 @@ public class UIManager : MonoBehaviour
         mPerfect.hidden = true;
         mShowPerfect = perfect;
         mShowPerfectDillos = numPerfectDillos == numDillosUsed;
-        mShowPerfectPUs = numPerfectPU == numPUUsed;
+        mShowPerfectPUs = numTotalPU > 0 && numPerfectPU == numPUUsed;
         mShowPerfectAnts = antsUsed == 3;
         mNumDillosUsed = numDillosUsed;
         mNumPUUsed = numPUUsed;
@@ -1441,7 +1446,7 @@ public class UIManager : MonoBehaviour
         mGoldStars[0].parentUIObject = mDilloBoxes[numPerfectDillos];
         mGoldStars[0].positionCenter();
         // mark index of perfect powerups scored with star
-        if (numTotalPU >= 0)
+        if (numTotalPU > 0)
         {
             // With no perfect power-up count, the star is placed by hand at the left edge of the
             // first box, offset by width/2.6 and height/2.

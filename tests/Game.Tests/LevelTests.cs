@@ -55,7 +55,9 @@ public class LevelTests
             Thing(ObjectType.PLAY_TUBE, GridSpots.C2, Orient.TWO_SEVENTY), Thing(ObjectType.ANT, GridSpots.C4),
             Thing(ObjectType.ROCK, GridSpots.C6),
         }));
-        Launch(dillos[0], LeftArrow(0), 7f);
+        Launch(dillos[0], LeftArrow(0), 3.7f);
+        Assert.False(GameObject.Find("Rock(Clone)").animation.isPlaying);
+        Player.Run(3.3f);
         GameObject piece = dillos[0].MDillo;
         Assert.Equal(Cell(GridSpots.C5), piece.transform.position);
         Assert.Same(piece.GetComponent<PieceScript>().materials[2], piece.transform.Find("Body").GetComponent<Renderer>().material);

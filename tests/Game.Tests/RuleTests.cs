@@ -117,6 +117,21 @@ public class BoardRuleTests
     }
 
     [Fact]
+    public void EveryAntGhostFadesWhenTheFirstFadesBeforeTheThirdAntIsCollected()
+    {
+        HandleTouchScript.DilloData[] dillos = Dillos(2);
+        Play(Level(LeftRight.LEFT, dillos, null, new[]
+        {
+            Thing(ObjectType.ANT, GridSpots.A2), Thing(ObjectType.ARROW_W, GridSpots.A5), Thing(ObjectType.ANT, GridSpots.C5),
+            Thing(ObjectType.ARROW_S, GridSpots.E5), Thing(ObjectType.ARROW_E, GridSpots.E2), Thing(ObjectType.ARROW_N, GridSpots.C2),
+            Thing(ObjectType.ANT, GridSpots.C6),
+        }));
+        Launch(dillos[0], LeftArrow(0), 8f);
+        Assert.True(GameObject.Find("Ant(Clone)") == null);
+        Assert.True(GameObject.Find("Ant_ghost(Clone)") == null);
+    }
+
+    [Fact]
     public void LightningZapsAPieceOnTheBoardAndAWaitingPieceOrAnotherPowerUpCancelsIt()
     {
         HandleTouchScript.DilloData[] dillos = Dillos(3);
