@@ -148,7 +148,7 @@ public class HandleTouchScript : MonoBehaviour
         public PowerUpData[] mPowerups;
         public ScoreTileData[] mScoreTiles;
     }
-    public LevelData[] mLevelData = new LevelData[10];
+    public LevelData[] mLevelData = new LevelData[UIManager.NUM_LEVELS];
     int mLevelNum;
     GameState mState, mLastState;
     float mTime;

@@ -8,9 +8,9 @@ public class StoryScript : MonoBehaviour {
     
     void Start ()
     {        
-        // Movie numbers are mapped to effect ids by offset, so movie 7 plays effect 29 and movie 8
-        // plays 30.
-        SoundScript.Instance.PlaySFX((SoundFX)(29 + (UIManager.Instance.mSelectedMovie - 7)));
+        // Movie numbers are mapped to effect ids by offset, so movie 7 plays Level_1_Movie and
+        // movie 8 plays Level_2_Movie.
+        SoundScript.Instance.PlaySFX(SoundFX.Level_1_Movie + (UIManager.Instance.mSelectedMovie - 7));
         
         SoundScript.Instance.StopMusic();
         
@@ -60,7 +60,7 @@ public class StoryScript : MonoBehaviour {
         SoundScript.Instance.StopSFX();
 
         // LoadLevel takes effect at the end of the frame, so the steps below still run here.
-        Application.LoadLevel(6);
+        Application.LoadLevel((int)Scenes.Main_Menu);
         
         Resources.UnloadUnusedAssets();
         

@@ -823,9 +823,9 @@ public class UIManager : MonoBehaviour
                 // The total is summed over every saved scene and level (5 × 10). It is shown
                 // against a fixed maximum of 150, which is 50 levels × 3 ants.
                 int ants = 0;
-                for (int i = 0; i < 5; ++i)
+                for (int i = 0; i < NUM_SCENES; ++i)
                 {
-                    for (int j = 0; j < 10; ++j)
+                    for (int j = 0; j < NUM_LEVELS; ++j)
                     {
                         ants += mSaveData.mPlayerLevelInfo[i, j].mAntsCollected;
                     }
@@ -1242,9 +1242,9 @@ public class UIManager : MonoBehaviour
 
     public void LevelSelect(UIButton sender)
     {
-        // The level's completion must be 1 or higher in enum order; in the shown code that covers
-        // UNLOCKED and above. Taps on a lower value are ignored silently, with no sound.
-        if((int)mSaveData.mPlayerLevelInfo[mSelectedScene-1, (int)sender.userData].mCompletion >= 1)
+        // The level's completion must be UNLOCKED or above. Taps on a locked level are ignored
+        // silently, with no sound.
+        if(mSaveData.mPlayerLevelInfo[mSelectedScene-1, (int)sender.userData].mCompletion >= SaveData.LevelCompletion.UNLOCKED)
         {
             mSoundScript.PlaySFX(SoundFX.UI_SELECT);
             mSelectedLevel = (int)sender.userData;
