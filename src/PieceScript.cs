@@ -639,8 +639,7 @@ public class PieceScript : MonoBehaviour
                 mHts.RollFinished();
             }
 
-            Quaternion rot = transform.rotation;
-            Vector3 eRot = rot.eulerAngles;
+            Vector3 eRot = transform.rotation.eulerAngles;
             // eulerAngles reports mDestRot's -45° as 315°. At 3° per frame, turning from 180°
             // takes 45 frames and depends on frame rate.
             if (Mathf.Abs(eRot.y - 315) > .1f)
@@ -671,8 +670,7 @@ public class PieceScript : MonoBehaviour
             break;
         case STATE.TURN:
             transform.rotation = Quaternion.RotateTowards(transform.rotation, mDestRot, mTurnSpeed);
-            Quaternion turnRot = transform.rotation;
-            Vector3 angles = turnRot.eulerAngles;
+            Vector3 angles = transform.rotation.eulerAngles;
             // Same target as STOPPED. Once facing it, the piece moves on through DYNAMITE and
             // DIGGING.
             if (Mathf.Abs(angles.y - 315) < .1f)

@@ -165,9 +165,9 @@ public class UIManager : MonoBehaviour
 
         // The scale is screen size relative to a 1024 or 2048 layout, capped at 1 so the UI never
         // scales up on larger screens.
-        mUIScale.x = ((float)Screen.width) / (UI.isHD ? 2048f : 1024f);
+        mUIScale.x = Screen.width / (UI.isHD ? 2048f : 1024f);
         if (mUIScale.x > 1f) mUIScale.x = 1f;
-        mUIScale.y = ((float)Screen.height) / (UI.isHD ? 2048f : 1024f);
+        mUIScale.y = Screen.height / (UI.isHD ? 2048f : 1024f);
         if (mUIScale.y > 1f) mUIScale.y = 1f;
         mUIScale.z = 1f;
 
@@ -846,7 +846,7 @@ public class UIManager : MonoBehaviour
                 // Bit (scene + 6) of mStoriesWatched marks that scene's intro story as seen. For
                 // example, scene 1 uses bit 7 and scene 5 uses bit 11. The button is left out when
                 // level select was opened from the pause screen.
-                if ((mSaveData.mStoriesWatched & (1 << mSelectedScene+6)) != 0 && (int)mLastState[mLastState.Count-1] != (int)STATE.PAUSE)
+                if ((mSaveData.mStoriesWatched & (1 << mSelectedScene+6)) != 0 && (STATE)mLastState[mLastState.Count-1] != STATE.PAUSE)
                 {
                     mIntroMovieButton = UIButton.create(bgs[(int)STATE.LEVEL_SELECT], boxIcon_Done, boxIcon_Done, 0, 0);
                     mIntroMovieButton.positionFromTopLeft(0.522f, 0.034f);
@@ -865,10 +865,10 @@ public class UIManager : MonoBehaviour
                 // least INCOMPLETE, story bit 12 set, and not coming from pause. Its x offset
                 // reads mIntroMovieButton.width, so it relies on the intro button having been
                 // created first.
-                if (mSelectedScene == 5 && mSaveData.mPlayerLevelInfo[4, 9].mCompletion >= SaveData.LevelCompletion.INCOMPLETE && (mSaveData.mStoriesWatched & (1 << 12)) != 0 && (int)mLastState[mLastState.Count-1] != (int)STATE.PAUSE)
+                if (mSelectedScene == 5 && mSaveData.mPlayerLevelInfo[4, 9].mCompletion >= SaveData.LevelCompletion.INCOMPLETE && (mSaveData.mStoriesWatched & (1 << 12)) != 0 && (STATE)mLastState[mLastState.Count-1] != STATE.PAUSE)
                 {
                     mOutroMovieButton = UIButton.create(bgs[(int)STATE.LEVEL_SELECT], boxIcon_Done, boxIcon_Done, 0, 0);
-                    mOutroMovieButton.positionFromTopLeft(0.522f, 0.034f + (((((float)mIntroMovieButton.width) / baseScale) * 1.1f)));
+                    mOutroMovieButton.positionFromTopLeft(0.522f, 0.034f + ((mIntroMovieButton.width / baseScale) * 1.1f));
                     mOutroMovieButton.userData = 6 | 1 << 5;
                     mOutroMovieButton.onTouchUpInside += LoadMovie;
                     t = mText.addTextInstance("Outro", 0, 0, 1f, 0, Color.black, UITextAlignMode.Center, UITextVerticalAlignMode.Middle);
@@ -888,7 +888,7 @@ public class UIManager : MonoBehaviour
                     // button heights, and i%5 picks the column, spaced by 1.1 button widths.
                     // Heights and widths are divided by the 1024 or 2048 base so they become
                     // screen fractions.
-                    mLevelSelectButtons[i].positionFromTopLeft(0.522f + ((((float)mLevelSelectButtons[i].height) / baseScale) * (i/5) * 2f), 0.37f + ((((float)mLevelSelectButtons[i].width) / baseScale) * (i%5) * 1.1f));
+                    mLevelSelectButtons[i].positionFromTopLeft(0.522f + ((mLevelSelectButtons[i].height / baseScale) * (i/5) * 2f), 0.37f + ((mLevelSelectButtons[i].width / baseScale) * (i%5) * 1.1f));
                     mLevelSelectButtons[i].onTouchUpInside += LevelSelect;
                     mLevelSelectButtons[i].userData = i;
                     UITextInstance t2 = mText.addTextInstance("" + (i + 1), 0, 0, 1f, -2, Color.black, UITextAlignMode.Center, UITextVerticalAlignMode.Middle);
@@ -1150,8 +1150,8 @@ public class UIManager : MonoBehaviour
         p.y = -(Screen.height - p.y);
         p.z = 1;
 
-        UIAnimation positionAnim = bgSprites[(int)STATE.RESULTS].background.positionFromTo(0.5f, new Vector3(p.x, p.y, 1), new Vector3(0f, 0f, 1f), Easing.Linear.easeIn);
-        UIAnimation scaleAnim = bgSprites[(int)STATE.RESULTS].background.scaleFromTo(0.5f, new Vector3(0f, 0f, 0f), mUIScale, Easing.Linear.easeIn);
+        bgSprites[(int)STATE.RESULTS].background.positionFromTo(0.5f, new Vector3(p.x, p.y, 1), new Vector3(0f, 0f, 1f), Easing.Linear.easeIn);
+        bgSprites[(int)STATE.RESULTS].background.scaleFromTo(0.5f, new Vector3(0f, 0f, 0f), mUIScale, Easing.Linear.easeIn);
     }
 
     public void SetHowToPlayState(UIButton sender)
@@ -1461,7 +1461,7 @@ public class UIManager : MonoBehaviour
             else
             {
                 mStars[1].parentUIObject = mPowerUPBoxes[0];
-                mStars[1].position = mPowerUPBoxes[0].position - new Vector3(((float)mPowerUPBoxes[0].width) / 2.6f, ((float)mPowerUPBoxes[0].height) / 2f, 0f);
+                mStars[1].position = mPowerUPBoxes[0].position - new Vector3(mPowerUPBoxes[0].width / 2.6f, mPowerUPBoxes[0].height / 2f, 0f);
                 mGoldStars[1].parentUIObject = mStars[1];
                 mGoldStars[1].positionCenter();
             }
