@@ -888,16 +888,16 @@ public class HandleTouchScript : MonoBehaviour
                     // show results scene
                     mState = GameState.LEVEL_RESULTS;
 
-                    int dilloStars = 0;
-                    int powerStars = 0;
-                    int antStars = 0;
-                    int perfectBonus = 0;
+                    int dilloBonus = 0;
+                    int powerBonus = 0;
+                    int antBonus = 0;
+                    int totalScore = 0;
                     bool perfect = true;
                     int powerUpsUsed = 0;
 
                     // Each unused dillo is worth 50. For example, 5 dillos with 2 launched gives 3
                     // * 50 = 150.
-                    dilloStars = (mLevelData[mLevelNum].mDillos.Length - mNumOnBoard) * 50;
+                    dilloBonus = (mLevelData[mLevelNum].mDillos.Length - mNumOnBoard) * 50;
 
                     // A perfect needs exactly the configured dillo count and power-up count, and
                     // all three ants. Using fewer than the minimum is not perfect either.
@@ -921,21 +921,21 @@ public class HandleTouchScript : MonoBehaviour
 
                     // Each unused power-up is worth 100. For example, 3 power-ups with 1 used
                     // gives 200.
-                    powerStars = (mLevelData[mLevelNum].mPowerups.Length - powerUpsUsed) * 100;
+                    powerBonus = (mLevelData[mLevelNum].mPowerups.Length - powerUpsUsed) * 100;
 
                     // Ant rewards rise faster than linearly: 1, 2 or 3 ants give 100, 300 or 500.
                     // Any other count gives 0.
                     if (mAnts == 1)
                     {
-                        antStars = 100;
+                        antBonus = 100;
                     }
                     else if (mAnts == 2)
                     {
-                        antStars = 300;
+                        antBonus = 300;
                     }
                     else if (mAnts == 3)
                     {
-                        antStars = 500;
+                        antBonus = 500;
                     }
 
                     if (mAnts != 3)
@@ -953,11 +953,11 @@ public class HandleTouchScript : MonoBehaviour
                                            mUIMgr.GetSelectedLevel(),
                                            info);
 
-                    // The total is the level's 1-based number times 100 plus every star bonus. For
+                    // The total is the level's 1-based number times 100 plus every bonus. For
                     // example, level index 2 with 150, 200 and 500 gives 300 + 850 = 1150.
-                    perfectBonus = (mLevelNum + 1) * 100
-                                    + dilloStars + powerStars + antStars;
-                    mUIMgr.ShowResultsScreen(dilloStars, powerStars, antStars, perfectBonus, 
+                    totalScore = (mLevelNum + 1) * 100
+                                  + dilloBonus + powerBonus + antBonus;
+                    mUIMgr.ShowResultsScreen(dilloBonus, powerBonus, antBonus, totalScore, 
                                              perfect, mAnts, 
                                              mLevelData[mLevelNum].mDillos.Length, 
                                              mLevelData[mLevelNum].mMinDillosForPerfect, 
@@ -1066,11 +1066,11 @@ public class HandleTouchScript : MonoBehaviour
     /// </summary>
     public void HitWrongTile(GameObject tile)
     {
-        bool allObstaclesUsed = true;
+        bool allPowerUpsUsed = true;
 
-        foreach (ScoreTileData tilul in mLevelData[mLevelNum].mScoreTiles)
+        foreach (ScoreTileData scoreTile in mLevelData[mLevelNum].mScoreTiles)
         {
-            if (tilul.MTile == tile && tilul.MUsed == true)
+            if (scoreTile.MTile == tile && scoreTile.MUsed == true)
             {
                 return; // already hit this tile
             }
@@ -1081,12 +1081,12 @@ public class HandleTouchScript : MonoBehaviour
         {
             if (pwr.MUsed == false)
             {
-                allObstaclesUsed = false;
+                allPowerUpsUsed = false;
                 break;
             }
         }
 
-        if (allObstaclesUsed)
+        if (allPowerUpsUsed)
         {
             LevelOver();
         }

@@ -256,32 +256,32 @@ public class TutorialScript : MonoBehaviour
 		// Get the level to set the right state
 		bool retval = false;
 
-		int levelID = mUIMgr.GetSelectedScene();
+		int sceneID = mUIMgr.GetSelectedScene();
 		int levelIndex = mUIMgr.GetSelectedLevel() ;
 		// Each tutorial belongs to one scene and level index; values outside the enum never match.
 		switch (TutorialLevel)
 		{
 		case TutorialScript.Tutorials.Tutorial_1_1:
-			retval = levelID == 1 && levelIndex == 0;
+			retval = sceneID == 1 && levelIndex == 0;
 			break;
 		case TutorialScript.Tutorials.Tutorial_1_2:
-			retval = levelID == 1 && levelIndex == 1;
+			retval = sceneID == 1 && levelIndex == 1;
 			break;
 		case TutorialScript.Tutorials.Tutorial_1_3:
-			retval = levelID == 1 && levelIndex == 2;
+			retval = sceneID == 1 && levelIndex == 2;
 			break;
             
 		case TutorialScript.Tutorials.Tutorial_2_1:
-			retval = levelID == 2 && levelIndex == 0;
+			retval = sceneID == 2 && levelIndex == 0;
 			break;
 		case TutorialScript.Tutorials.Tutorial_3_1:
-			retval = levelID == 3 && levelIndex == 0;
+			retval = sceneID == 3 && levelIndex == 0;
 			break;
 		case TutorialScript.Tutorials.Tutorial_4_1:
-			retval = levelID == 4 && levelIndex == 0;
+			retval = sceneID == 4 && levelIndex == 0;
 			break;
 		case TutorialScript.Tutorials.Tutorial_5_1:
-			retval = levelID == 5 && levelIndex == 0;
+			retval = sceneID == 5 && levelIndex == 0;
 			break;
 		}
 
