@@ -183,17 +183,17 @@ public class UIManager : MonoBehaviour
         mResetGamePopupText = mText.addTextInstance("You aRe abOUt to deLete aLL\nof yOUr game save data.\n\nDo yOu WAnt to rEsEt?", 0, 0, 1f, -10, Color.white, UITextAlignMode.Center);
         popUpSprites[0].addText(mResetGamePopupText);
         mResetGamePopupText.positionFromTop(0.1f);
-        UIButton resetAccept = UIButton.create(bgs[9], "YeahUp.png", "YeahDown.png", 0, 0);
-        popUpSprites[0].addChild(resetAccept);
-        resetAccept.positionFromBottomLeft(-0.25f, 0.25f);
+        UIButton acceptButton = UIButton.create(bgs[9], "YeahUp.png", "YeahDown.png", 0, 0);
+        popUpSprites[0].addChild(acceptButton);
+        acceptButton.positionFromBottomLeft(-0.25f, 0.25f);
         // ResetSaveData is subscribed before LastMenu, so the data is cleared before the popup
         // closes.
-        resetAccept.onTouchUpInside += mSaveData.ResetSaveData;
-        resetAccept.onTouchUpInside += LastMenu;
-        UIButton resetDecline = UIButton.create(bgs[9], "NawUp.png", "NawDown.png", 0, 0);
-        popUpSprites[0].addChild(resetDecline);
-        resetDecline.positionFromBottomRight(-0.25f, 0.25f);
-        resetDecline.onTouchUpInside += LastMenu;
+        acceptButton.onTouchUpInside += mSaveData.ResetSaveData;
+        acceptButton.onTouchUpInside += LastMenu;
+        UIButton declineButton = UIButton.create(bgs[9], "NawUp.png", "NawDown.png", 0, 0);
+        popUpSprites[0].addChild(declineButton);
+        declineButton.positionFromBottomRight(-0.25f, 0.25f);
+        declineButton.onTouchUpInside += LastMenu;
         popUpSprites[0].scale = mUIScale;
         popUpSprites[0].hidden = true;
 
@@ -202,16 +202,16 @@ public class UIManager : MonoBehaviour
         UITextInstance exitText = mText.addTextInstance("ExIT gAMe?\n", 0, 0, 1f, -10, Color.white, UITextAlignMode.Center);
         popUpSprites[1].addText(exitText);
         exitText.positionFromTop(0.1f);
-        resetAccept = UIButton.create(bgs[9], "YeahUp.png", "YeahDown.png", 0, 0);
-        popUpSprites[1].addChild(resetAccept);
-        resetAccept.positionFromBottomLeft(-0.25f, 0.25f);
-        resetAccept.onTouchUpInside += PlayButtonSound;
-        resetAccept.onTouchUpInside += ReallyExitGame;
-        resetDecline = UIButton.create(bgs[9], "NawUp.png", "NawDown.png", 0, 0);
-        popUpSprites[1].addChild(resetDecline);
-        resetDecline.positionFromBottomRight(-0.25f, 0.25f);
-        resetDecline.onTouchUpInside += PlayButtonSound;
-        resetDecline.onTouchUpInside += LastMenu;
+        acceptButton = UIButton.create(bgs[9], "YeahUp.png", "YeahDown.png", 0, 0);
+        popUpSprites[1].addChild(acceptButton);
+        acceptButton.positionFromBottomLeft(-0.25f, 0.25f);
+        acceptButton.onTouchUpInside += PlayButtonSound;
+        acceptButton.onTouchUpInside += ReallyExitGame;
+        declineButton = UIButton.create(bgs[9], "NawUp.png", "NawDown.png", 0, 0);
+        popUpSprites[1].addChild(declineButton);
+        declineButton.positionFromBottomRight(-0.25f, 0.25f);
+        declineButton.onTouchUpInside += PlayButtonSound;
+        declineButton.onTouchUpInside += LastMenu;
         popUpSprites[1].scale = mUIScale;
         popUpSprites[1].hidden = true;
 
@@ -507,58 +507,58 @@ public class UIManager : MonoBehaviour
                 mPerfect.hidden = true;
                 mPerfect.scale = mUIScale;
 
-                float firstRowHeight = 0.14f, firstColHeight = 0.297f, colSpacing = (42f / 1024f), rowSpacing = (50f / 1024f);
+                float firstColumnLeft = 0.14f, firstRowTop = 0.297f, colSpacing = (42f / 1024f), rowSpacing = (50f / 1024f);
                 for (int j = 0, k = 0; j < 2; j++)
                 {
                     for (k = 0; k < NUM_LEVELS; k++)
                     {
                         mDilloBoxes[j * NUM_LEVELS + k] = UIButtons.addSprite("results_Square_small.png", 0, 0, 5);
-                        mDilloBoxes[j * NUM_LEVELS + k].positionFromTopLeft(firstColHeight + (j*rowSpacing), firstRowHeight + (k*colSpacing));
+                        mDilloBoxes[j * NUM_LEVELS + k].positionFromTopLeft(firstRowTop + (j*rowSpacing), firstColumnLeft + (k*colSpacing));
                         mDilloBoxes[j * NUM_LEVELS + k].localScale = mUIScale;
                         mDilloBoxes[j * NUM_LEVELS + k].hidden = true;
                         mUsedDillos[j * NUM_LEVELS + k] = UIButtons.addSprite("results_Markings_Green.png", 0, 0, 5);
-                        mUsedDillos[j * NUM_LEVELS + k].positionFromTopLeft(firstColHeight + (j * rowSpacing), firstRowHeight + (k * colSpacing));
+                        mUsedDillos[j * NUM_LEVELS + k].positionFromTopLeft(firstRowTop + (j * rowSpacing), firstColumnLeft + (k * colSpacing));
                         mUsedDillos[j * NUM_LEVELS + k].localScale = mUIScale;
                         mUsedDillos[j * NUM_LEVELS + k].hidden = true;
                     }
                 }
-                firstColHeight = 0.445f;
+                firstRowTop = 0.445f;
                 colSpacing = (135f / 1024f);
                 for (int j = 0; j < 3; j++)
                 {
                     mPowerUPBoxes[j] = UIButtons.addSprite("results_Square_big.png", 0, 0, 5);
-                    mPowerUPBoxes[j].positionFromTopLeft(firstColHeight, firstRowHeight + (j * colSpacing));
+                    mPowerUPBoxes[j].positionFromTopLeft(firstRowTop, firstColumnLeft + (j * colSpacing));
                     mPowerUPBoxes[j].localScale = mUIScale;
                     mPowerUPBoxes[j].hidden = true;
                     mUsedPU[j] = UIButtons.addSprite("results_Markings_Blue.png", 0, 0, 5);
-                    mUsedPU[j].positionFromTopLeft(firstColHeight, firstRowHeight + (j * colSpacing));
+                    mUsedPU[j].positionFromTopLeft(firstRowTop, firstColumnLeft + (j * colSpacing));
                     mUsedPU[j].localScale = mUIScale;
                     mUsedPU[j].hidden = true;
                 }
-                firstColHeight = 0.544f;
+                firstRowTop = 0.544f;
                 for(int j = 0; j < 3; j ++)
                 {
                     mAntBoxes[j] = UIButtons.addSprite("results_Square_big.png", 0, 0, 5);
-                    mAntBoxes[j].positionFromTopLeft(firstColHeight, firstRowHeight + (j * colSpacing));
+                    mAntBoxes[j].positionFromTopLeft(firstRowTop, firstColumnLeft + (j * colSpacing));
                     mAntBoxes[j].localScale = mUIScale;
                     mAntBoxes[j].hidden = true;
                     mUsedAnts[j] = UIButtons.addSprite("results_Markings_Red.png", 0, 0, 5);
-                    mUsedAnts[j].positionFromTopLeft(firstColHeight, firstRowHeight + (j * colSpacing));
+                    mUsedAnts[j].positionFromTopLeft(firstRowTop, firstColumnLeft + (j * colSpacing));
                     mUsedAnts[j].localScale = mUIScale;
                     mUsedAnts[j].hidden = true;
                 }
 
-                firstRowHeight = 0.5f;
-                firstColHeight = 0.5f;
+                firstColumnLeft = 0.5f;
+                firstRowTop = 0.5f;
                 for (int j = 0; j < 3; j++)
                 {
                     mStars[j] = UIButtons.addSprite("results_Star_Indicator.png", 0, 0, 4, true);
-                    mStars[j].positionFromCenter(firstColHeight, firstRowHeight);
+                    mStars[j].positionFromCenter(firstRowTop, firstColumnLeft);
                     mStars[j].localScale = mUIScale;
                     mStars[j].hidden = true;
 
                     mGoldStars[j] = UIButtons.addSprite("results_Star_Medium.png", 0, 0, 4, true);
-                    mGoldStars[j].positionFromCenter(firstColHeight, firstRowHeight);
+                    mGoldStars[j].positionFromCenter(firstRowTop, firstColumnLeft);
                     mGoldStars[j].localScale = mUIScale;
                     mGoldStars[j].hidden = true;
                 }
@@ -699,8 +699,8 @@ public class UIManager : MonoBehaviour
                     // Escape during play pauses the game controller and pushes PLAY, so that
                     // Resume (LastMenu) goes back to it.
                     GameObject gameController = GameObject.FindWithTag("GameController");
-                    HandleTouchScript gameController_HandleTouchScript = gameController.GetComponent<HandleTouchScript>();
-                    gameController_HandleTouchScript.PauseGame(null);
+                    HandleTouchScript handleTouchScript = gameController.GetComponent<HandleTouchScript>();
+                    handleTouchScript.PauseGame(null);
                     SetPauseState(null);
                 }
                 break;
@@ -837,8 +837,8 @@ public class UIManager : MonoBehaviour
                 mLevelSelect = bgs[(int)STATE.LEVEL_SELECT].addSprite("theme_img_L" + mSelectedScene + ".png", 0, 0);
                 mLevelSelect.positionFromTopLeft(0.05f, 0.437f);
                 mLevelSelect.scale = vScale;
-                string boxIcon_On = "level_box_locked.png";
-                string boxIcon_Half = "level_box_unlocked.png";
+                string boxIcon_Locked = "level_box_locked.png";
+                string boxIcon_Unlocked = "level_box_unlocked.png";
                 string boxIcon_Done = "level_box_completed.png";
                 float baseScale = UI.isHD ? 2048f : 1024f;
 
@@ -880,8 +880,8 @@ public class UIManager : MonoBehaviour
                 string boxIcon;
                 for (int i = 0; i < NUM_LEVELS; ++i)
                 {
-                    boxIcon = boxIcon_On;
-                    if (mSaveData.mPlayerLevelInfo[mSelectedScene-1, i].mCompletion == SaveData.LevelCompletion.UNLOCKED) boxIcon = boxIcon_Half;
+                    boxIcon = boxIcon_Locked;
+                    if (mSaveData.mPlayerLevelInfo[mSelectedScene-1, i].mCompletion == SaveData.LevelCompletion.UNLOCKED) boxIcon = boxIcon_Unlocked;
                     if (mSaveData.mPlayerLevelInfo[mSelectedScene-1, i].mCompletion >= SaveData.LevelCompletion.INCOMPLETE) boxIcon = boxIcon_Done;
                     mLevelSelectButtons[i] = UIButton.create(bgs[(int)STATE.LEVEL_SELECT], boxIcon, boxIcon, 0, 0);
                     // Ten buttons are laid out as 2 rows of 5. i/5 picks the row, spaced by two
@@ -1303,8 +1303,8 @@ public class UIManager : MonoBehaviour
     public void ClearPause(UIButton sender)
     {
         GameObject gameController = GameObject.FindWithTag("GameController");
-        HandleTouchScript gameController_HandleTouchScript = gameController.GetComponent<HandleTouchScript>();
-        gameController_HandleTouchScript.CleanupTouchScript(sender);
+        HandleTouchScript handleTouchScript = gameController.GetComponent<HandleTouchScript>();
+        handleTouchScript.CleanupTouchScript(sender);
     }
 
     public void ReplayLevel(UIButton sender)
@@ -1313,8 +1313,8 @@ public class UIManager : MonoBehaviour
         HideBG(mState);
         mState = STATE.PLAY;
 		GameObject gameController = GameObject.FindWithTag("GameController");
-		HandleTouchScript gameController_HandleTouchScript = gameController.GetComponent<HandleTouchScript>();
-		gameController_HandleTouchScript.ReplayLevel();
+		HandleTouchScript handleTouchScript = gameController.GetComponent<HandleTouchScript>();
+		handleTouchScript.ReplayLevel();
 	}
 
     public void NextLevel(UIButton sender)
@@ -1348,8 +1348,8 @@ public class UIManager : MonoBehaviour
             HideBG(mState);
             mState = STATE.PLAY;
             GameObject gameController = GameObject.FindWithTag("GameController");
-            HandleTouchScript gameController_HandleTouchScript = gameController.GetComponent<HandleTouchScript>();
-            gameController_HandleTouchScript.SetLevel(mSelectedLevel);
+            HandleTouchScript handleTouchScript = gameController.GetComponent<HandleTouchScript>();
+            handleTouchScript.SetLevel(mSelectedLevel);
         }
     }
 
@@ -1394,8 +1394,8 @@ public class UIManager : MonoBehaviour
     private void ResumeGame(UIButton sender)
     {
         GameObject gameController = GameObject.FindWithTag("GameController");
-        HandleTouchScript gameController_HandleTouchScript = gameController.GetComponent<HandleTouchScript>();
-        gameController_HandleTouchScript.ResumeGame(sender);
+        HandleTouchScript handleTouchScript = gameController.GetComponent<HandleTouchScript>();
+        handleTouchScript.ResumeGame(sender);
     }
 
     private void HideResultsButtons()
