@@ -26,7 +26,7 @@ public class ScreenShot : MonoBehaviour
 	void LateUpdate() 
 	{
 		// Requests are OR-ed in so a press is kept until handled; when both keys are down in one
-		// frame, only the iPad shot is taken.
+		// frame, the iPad shot is taken first and the iPod shot on the next frame.
 		takeiPadResShot |= UnityEngine.Input.GetKeyDown("p");
 		takeiPodResShot |= UnityEngine.Input.GetKeyDown("i");
 		
